@@ -328,7 +328,7 @@ namespace BelviLix.Plugins
             // path with the update dialog is used.
             if (projectOut.Ahus.Count ==1 && extractAhu.Compare(supplyAhu))
             {
-                supplyAhu.UpdateStaticData(extractAhu);
+                extractAhu.UpdateStaticData(supplyAhu);
                 supplyAhu.UpdateData(extractAhu);
                 supplyAhu.AutoUpdateComponents(extractAhu);
                 extractAhu.CopyConnectionSystems(supplyAhu);
