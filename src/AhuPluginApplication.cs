@@ -80,10 +80,17 @@ namespace BelviLix.Plugins
                             // whose name climbs out of the temp folder throws before anything is
                             // written.
                             string entryPath = GetEntryExtractionPath(tempPath, entry.FullName);
+                            // A folder entry has an empty Name; it is created, not extracted as a file.
+                            if (string.IsNullOrEmpty(entry.Name))
+                            {
+                                Directory.CreateDirectory(entryPath);
+                                continue;
+                            }
                             if (entry.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
                             {
                                 xmlFilepath = entryPath;
                             }
+                            Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
                             entry.ExtractToFile(entryPath, true);
                         }
                     }

@@ -48,10 +48,17 @@ namespace BelviLix.Plugins
                         foreach (ZipArchiveEntry entry in archive.Entries)
                         {
                             string entryPath = GetEntryExtractionPath(tempPath, entry.FullName);
+                            // A folder entry has an empty Name; it is created, not extracted as a file.
+                            if (string.IsNullOrEmpty(entry.Name))
+                            {
+                                Directory.CreateDirectory(entryPath);
+                                continue;
+                            }
                             if (entry.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
                             {
                                 xmlFilepath = entryPath;
                             }
+                            Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
                             entry.ExtractToFile(entryPath, true);
                         }
                     }

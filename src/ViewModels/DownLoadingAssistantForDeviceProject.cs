@@ -76,14 +76,16 @@ namespace BelviLix.Plugins.ViewModels
             {
                 try
                 {
-                    WebClient webClient = new WebClient();
-                    string url = string.Empty;
-                    if (downloadUrls.TryDequeue(out url))
+                    using (WebClient webClient = new WebClient())
                     {
-                        fileName = Path.GetFileName(url);
-                        // DownloadPath is also joined by plain concatenation, so it needs its own
-                        // trailing separator.
-                        webClient.DownloadFile(url, DownloadPath + fileName);
+                        string url = string.Empty;
+                        if (downloadUrls.TryDequeue(out url))
+                        {
+                            fileName = Path.GetFileName(url);
+                            // DownloadPath is also joined by plain concatenation, so it needs its own
+                            // trailing separator.
+                            webClient.DownloadFile(url, DownloadPath + fileName);
+                        }
                     }
                 }
                 catch (Exception ex)
