@@ -18,11 +18,11 @@ namespace BelviLix.Plugins
                 return null;
             }
 
-            var moddel = new MemoryStream();
+            var model = new MemoryStream();
             var dc = new DxfConverter(dxf);
-            dc.ConvertToGmModel(moddel);
-            moddel.Position = 0;
-            return moddel;
+            dc.ConvertToGmModel(model);
+            model.Position = 0;
+            return model;
         }
 
         public static string ToGmModelString(string dxf)
