@@ -173,9 +173,9 @@ namespace BelviLix.Plugins
                 }
             }
 
-            var originalAhus2 = new List<PluginAhu>();
-            originalAhus2.Add(supplyAhu);
-            originalAhus2.Add(extractAhu);
+            var originalAhus = new List<PluginAhu>();
+            originalAhus.Add(supplyAhu);
+            originalAhus.Add(extractAhu);
 
             bool ahuRecreating = false;
             // If either unit fails Compare, both are recreated through the update dialog, not just
@@ -204,7 +204,7 @@ namespace BelviLix.Plugins
                     newAhuExtract.UpdateAction = UpdateActions.Update;
 
                 // Related ids are linked only when the dialog returns true.
-                if (OpenUpdateDialog(originalAhus2, projectOut, customerData))
+                if (OpenUpdateDialog(originalAhus, projectOut, customerData))
                 {
                     newAhuSupply.SetRelatedAhuId(newAhuExtract);
                     newAhuExtract.SetRelatedAhuId(newAhuSupply);
@@ -230,7 +230,7 @@ namespace BelviLix.Plugins
 
                 if (systemMissing)
                 {
-                    OpenUpdateDialog(originalAhus2, projectOut, customerData);
+                    OpenUpdateDialog(originalAhus, projectOut, customerData);
                 }
                 else
                 {
@@ -321,25 +321,24 @@ namespace BelviLix.Plugins
                 return;
             }
 
-            // Despite the names, this is the single existing unit and the single imported unit.
-            var supplyAhu = projectIn.Ahus[0];
-            var extractAhu = projectOut.Ahus[0];
+            var originalAhu = projectIn.Ahus[0];
+            var newAhu = projectOut.Ahus[0];
 
-            extractAhu.Childs.ForEach(child => { child.UpdateAction = UpdateActions.Update; });
-            supplyAhu.Childs.ForEach(child => { child.UpdateAction = UpdateActions.Update; });
+            newAhu.Childs.ForEach(child => { child.UpdateAction = UpdateActions.Update; });
+            originalAhu.Childs.ForEach(child => { child.UpdateAction = UpdateActions.Update; });
 
             var originalAhus = new List<PluginAhu>();
             originalAhus.Add(projectIn.Ahus[0]);
 
             // When Compare passes, the existing unit is updated in place; otherwise the replace
             // path with the update dialog is used.
-            if (projectOut.Ahus.Count ==1 && extractAhu.Compare(supplyAhu))
+            if (projectOut.Ahus.Count ==1 && newAhu.Compare(originalAhu))
             {
-                extractAhu.UpdateStaticData(supplyAhu);
-                supplyAhu.UpdateData(extractAhu);
-                supplyAhu.AutoUpdateComponents(extractAhu);
-                extractAhu.CopyConnectionSystems(supplyAhu);
-                bool systemMissing = MapComponentsToAhu(supplyAhu, extractAhu);
+                newAhu.UpdateStaticData(originalAhu);
+                originalAhu.UpdateData(newAhu);
+                originalAhu.AutoUpdateComponents(newAhu);
+                newAhu.CopyConnectionSystems(originalAhu);
+                bool systemMissing = MapComponentsToAhu(originalAhu, newAhu);
 
                 if (systemMissing)
                 {
@@ -349,18 +348,18 @@ namespace BelviLix.Plugins
                 {
                     // Statistics are recorded only when no system is missing; the dialog path
                     // records none here.
-                    HandleUpdateStatistics(extractAhu);
-                    MessageBox.Show(supplyAhu.Name + " succesfully updated.", customerData.GetApplicationNameVersion());
+                    HandleUpdateStatistics(newAhu);
+                    MessageBox.Show(originalAhu.Name + " succesfully updated.", customerData.GetApplicationNameVersion());
                 }
             }
             else
             {
-                extractAhu.UpdateStaticData(supplyAhu);
+                newAhu.UpdateStaticData(originalAhu);
 
-                if (extractAhu.CopyConnectionSystems(supplyAhu))
-                    supplyAhu.PreReplace(extractAhu);
+                if (newAhu.CopyConnectionSystems(originalAhu))
+                    originalAhu.PreReplace(newAhu);
                 else
-                    extractAhu.UpdateAction = UpdateActions.Update;
+                    newAhu.UpdateAction = UpdateActions.Update;
 
                 OpenUpdateDialog(originalAhus, projectOut, customerData);
             }
