@@ -53,11 +53,11 @@ namespace BelviLix.Plugins
         public virtual AhuProject CommandImportAhu(CustomerData customerData, List<Type> knownTypes)
         {
             AhuProject project = null;
-            OpenFileDialog openFileDialog1 = new OpenFileDialog();
-            openFileDialog1.Filter = "BelviLix Ahu File (*.mah)|*.mah";
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "BelviLix Ahu File (*.mah)|*.mah";
 
             // ShowDialog returns a nullable bool, so only an explicit cancel returns null here.
-            if (openFileDialog1.ShowDialog() == false)
+            if (openFileDialog.ShowDialog() == false)
             {
                 return null;
             }
@@ -68,11 +68,11 @@ namespace BelviLix.Plugins
             // Every entry of every selected archive is extracted into the same temp folder and
             // overwrites files already there. If several .xml entries exist, the last one
             // extracted wins.
-            foreach (var shuntFile in openFileDialog1.FileNames)
+            foreach (var packageFile in openFileDialog.FileNames)
             {
-                if (File.Exists(shuntFile))
+                if (File.Exists(packageFile))
                 {
-                    using (ZipArchive archive = ZipFile.Open(shuntFile, ZipArchiveMode.Read))
+                    using (ZipArchive archive = ZipFile.Open(packageFile, ZipArchiveMode.Read))
                     {
                         foreach (ZipArchiveEntry entry in archive.Entries)
                         {

@@ -26,10 +26,10 @@ namespace BelviLix.Plugins
         public virtual DeviceProject CommandImportDevice(CustomerData customerData, List<Type> knownTypes)
         {
             DeviceProject project = null;
-            OpenFileDialog openFileDialog1 = new OpenFileDialog();
-            openFileDialog1.Filter = "BelviLix Device File (*.mde)|*.mde";
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "BelviLix Device File (*.mde)|*.mde";
 
-            if (openFileDialog1.ShowDialog() == false)
+            if (openFileDialog.ShowDialog() == false)
             {
                 return null;
             }
@@ -39,11 +39,11 @@ namespace BelviLix.Plugins
 
             // Every entry of every selected archive goes into the shared temp folder with
             // overwrite, and the last .xml entry found is the one loaded.
-            foreach (var shuntFile in openFileDialog1.FileNames)
+            foreach (var packageFile in openFileDialog.FileNames)
             {
-                if (File.Exists(shuntFile))
+                if (File.Exists(packageFile))
                 {
-                    using (ZipArchive archive = ZipFile.Open(shuntFile, ZipArchiveMode.Read))
+                    using (ZipArchive archive = ZipFile.Open(packageFile, ZipArchiveMode.Read))
                     {
                         foreach (ZipArchiveEntry entry in archive.Entries)
                         {
