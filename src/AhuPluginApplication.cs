@@ -413,8 +413,7 @@ namespace BelviLix.Plugins
             AhuConnection conn = null;
             foreach (var ahu in newAhus)
             {
-                var connections = ahu.Connections;
-                conn = connections.Find(p => p.SystemType == originalAhu.Connections[0].SystemType);
+                conn = ahu.Connections.Find(p => p.SystemType == originalAhu.Connections[0].SystemType);
                 if (conn != null)
                     return ahu;
             }

@@ -78,8 +78,7 @@ namespace BelviLix.Plugins.ViewModels
                 {
                     using (WebClient webClient = new WebClient())
                     {
-                        string url = string.Empty;
-                        if (downloadUrls.TryDequeue(out url))
+                        if (downloadUrls.TryDequeue(out string url))
                         {
                             fileName = Path.GetFileName(url);
                             // DownloadPath is also joined by plain concatenation, so it needs its own
