@@ -53,7 +53,7 @@ namespace BelviLix.Plugins
         /// </summary>
         public virtual void Initialize()
         {
-            // Initialize Common logging componet.
+            // Initialize Common logging component.
             if (!string.IsNullOrEmpty(LoggingConfigurationFileName))
             {
                 // The logging configuration path is resolved against the installation directory,
@@ -61,7 +61,7 @@ namespace BelviLix.Plugins
                 log4net.Config.XmlConfigurator.Configure(new Uri(InstallationInfo.GetInstance().GetInstallationDirectory() + "\\" + LoggingConfigurationFileName));
             }
 
-            // Initialize Database Statistics componet.
+            // Initialize Database Statistics component.
             DBPluginStats.Initialize(TelemetryServer.ProductionServer);
         }
 
@@ -70,7 +70,7 @@ namespace BelviLix.Plugins
         /// </summary>
         public virtual void Close()
         {
-            // Flush Queue Queue.
+            // Flush queue.
             DBPluginStats.FlushQueue();
         }
 
@@ -80,7 +80,7 @@ namespace BelviLix.Plugins
         /// </summary>
         public void InitializeStatsDB()
         {
-            // Initialize Database Statistics componet.
+            // Initialize Database Statistics component.
             DBPluginStats.Initialize(TelemetryServer.ProductionServer);
         }
 
@@ -90,7 +90,7 @@ namespace BelviLix.Plugins
         /// </summary>
         public void CloseStatsDB()
         {
-            // Flush Queue Queue.
+            // Flush queue.
             DBPluginStats.FlushQueue();
         }
         #endregion
